@@ -447,7 +447,7 @@ namespace Common
                           ref deviceInterfaceData, detailDataBuffer, MyDevicePathName, ref MyDevicePathName, IntPtr.Zero));
 
                         // The path string follows the 4-byte cbSize field.
-                        IntPtr pDevicePathName = new IntPtr(detailDataBuffer.ToInt32() + 4);
+                        IntPtr pDevicePathName = new IntPtr(detailDataBuffer.ToInt64() + 4);
                         string devicePathName = Marshal.PtrToStringAuto(pDevicePathName);
 
                         devicePathNameList.Add(devicePathName);
@@ -678,7 +678,7 @@ namespace Common
                           (4 + Marshal.SystemDefaultCharSize) : 8);
                         success = (DeviceManagement.SetupDiGetDeviceInterfaceDetail(deviceInfoSet,
                           ref deviceInterfaceData, detailDataBuffer, MyDevicePathName, ref MyDevicePathName, IntPtr.Zero));
-                        IntPtr pDevicePathName = new IntPtr(detailDataBuffer.ToInt32() + 4);
+                        IntPtr pDevicePathName = new IntPtr(detailDataBuffer.ToInt64() + 4);
                         string devicePathName = Marshal.PtrToStringAuto(pDevicePathName);
 
                         devicePathNameList.Add(devicePathName);
@@ -1927,8 +1927,7 @@ namespace Common
 
         /// <summary>
         /// Formats the report as decimal bytes, each followed by a space: {6, 7} gives "6 7 ". The
-        /// list receives the shared sb object itself, not a string copy, so each call clears and
-        /// refills the same object.
+        /// list receives the text, so each entry keeps its own report.
         /// </summary>
         public void toConvertList(byte[] Input)
         {
@@ -1938,7 +1937,7 @@ namespace Common
             {
                 sb.Append(b.ToString() + " ");
             }
-            _showCmdList.Add(sb);
+            _showCmdList.Add(sb.ToString());
         }
 
 
