@@ -123,16 +123,23 @@ namespace Common.Tests
             typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyPressEventArgs(key) });
         }
 
+        /// <summary>Shows a macro name list with the one row item, and double-clicks it.</summary>
+        static ListBoxMacroNameInForm DoubleClicked(ListBoxItem item)
+        {
+            var list = Shown(new ListBoxMacroNameInForm { Size = new Size(300, 150), canDoubleClick = true });
+            list.Items.Add(item);
+            list.SelectedIndex = 0;
+            list.DoubleClickRow();
+            return list;
+        }
+
         [Fact]
         public void DoubleClickRenamesAMacroOnEnter()
         {
-            var list = Shown(new ListBoxMacroNameInForm { Size = new Size(300, 150), canDoubleClick = true });
+            var item = new ListBoxItem { Title = "Copy" };
+            var list = DoubleClicked(item);
             try
             {
-                var item = new ListBoxItem { Title = "Copy" };
-                list.Items.Add(item);
-                list.SelectedIndex = 0;
-                list.DoubleClickRow();
                 Assert.True(list.Editor.Visible);
                 Assert.Equal("Copy", list.Editor.Text);
                 Assert.Equal(14, list.Editor.MaxLength);
@@ -157,13 +164,10 @@ namespace Common.Tests
         [Fact]
         public void EscapeCancelsTheRename()
         {
-            var list = Shown(new ListBoxMacroNameInForm { Size = new Size(300, 150), canDoubleClick = true });
+            var item = new ListBoxItem { Title = "Copy" };
+            var list = DoubleClicked(item);
             try
             {
-                var item = new ListBoxItem { Title = "Copy" };
-                list.Items.Add(item);
-                list.SelectedIndex = 0;
-                list.DoubleClickRow();
                 list.Editor.Text = "Paste";
                 Press(list.Editor, (char)27);
                 Assert.False(list.Editor.Visible);
