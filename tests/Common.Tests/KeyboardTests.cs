@@ -11,11 +11,6 @@ namespace Common.Tests
 {
     public class KeyboardTests
     {
-        static string Zeros(int count)
-        {
-            return string.Join(" ", Enumerable.Repeat("00", count));
-        }
-
         [Fact]
         public void FindsTheKeyboardByItsNormalId()
         {
@@ -111,7 +106,7 @@ namespace Common.Tests
 
                 stub.Send("kbd", "06 07 02 05 01 " + StubHost.NameAndSize("Copy", 0x0123), "06 07 02 09 02 " + StubHost.NameAndSize("Paste", 7), "06 07 02 00");
                 StubHost.WaitFor(() => stub.Lines("kbd.out").Length == 1);
-                Assert.Equal("06 07 03 " + Zeros(61), stub.Lines("kbd.out")[0]);
+                Assert.Equal("06 07 03 " + StubHost.Zeros(61), stub.Lines("kbd.out")[0]);
                 MacroNameStruct first = MacroNameList.myMacroName[0];
                 Assert.Equal(new object[] { "Copy", 5, 1, 0x0123 }, new object[] { first.Name, first.MacroID, first.PowerType, first.Size });
                 Assert.Equal("Paste", MacroNameList.myMacroName[1].Name);
@@ -142,7 +137,7 @@ namespace Common.Tests
                 StubHost.WaitFor(() => stub.Posted().Contains("1099 2"));
                 Assert.Equal(new[] { "1020 0", "2100 0", "1099 2" }, stub.Posted());
                 Assert.Equal(new object[] { 0xffff, 2, 300, 512, 1, 2 }, new object[] { stub.Hid.DataAccess, powers, stub.Hid.LastAccess, stub.Hid.FLASHSize, sizes, stub.Hid.KeyBoardMode });
-                Assert.Equal(new[] { "06 05 " + Zeros(62) }, stub.Lines("kbd.out"));
+                Assert.Equal(new[] { "06 05 " + StubHost.Zeros(62) }, stub.Lines("kbd.out"));
 
                 // Once End is set the position raises down_event; a mode with byte 4 zero raises Mode_event.
                 stub.Hid.End = true;

@@ -52,7 +52,7 @@ namespace Common.Tests
                 Assert.Equal(new byte[] { 0xaa, 0xbb }, MacroNameList.myMouseMacroData);
                 MacroNameStruct name = MacroNameList.myMouseMacroName.Single();
                 Assert.Equal(new object[] { "Fire", 3, 2, 0x0456 }, new object[] { name.Name, name.MacroID, name.PowerType, name.Size });
-                Assert.Equal("00 0b " + string.Join(" ", Enumerable.Repeat("00", 63)), stub.Lines("mouse.out")[0]);
+                Assert.Equal("00 0b " + StubHost.Zeros(63), stub.Lines("mouse.out")[0]);
 
                 stub.Send("mouse", "00 07 03 01 02", "00 07 03 04");
                 StubHost.WaitFor(() => stub.Hid._showCmdList.Count == 2);
@@ -80,7 +80,7 @@ namespace Common.Tests
                 StubHost.WaitFor(() => stub.Posted().Contains("1099 2"));
                 Assert.Equal(new[] { "4000 0", "1020 0", "1006 4", "1094 7", "1009 5", "1093 0", "1010 3", "1013 1", "1099 2" }, stub.Posted());
                 Assert.Contains("PostMessage 777 1125 1 1", stub.Lines("calls"));
-                Assert.Equal(new[] { "00 05 " + string.Join(" ", Enumerable.Repeat("00", 63)) }, stub.Lines("mouse.out"));
+                Assert.Equal(new[] { "00 05 " + StubHost.Zeros(63) }, stub.Lines("mouse.out"));
                 Assert.Equal(new object[] { 0xffff, 1, 7, 0, 256, 1, false, 16, 32, 3, 2, 1 },
                     new object[] { hid.DataAccessMouse, powers, hid.LastAccessMouse, downs, hid.MouseFLASHSize, sizes, hid.IsDPIaction, hid.DPIvalueX, hid.DPIvalueY, hid.MousRPdata, hid.USBState, hid.RFState });
                 Assert.Equal(new[] { 5, 6, 3, 4 }, new[] { hid.MouseMinheightH, hid.MouseMinheightL, hid.MouseAutoheightH, hid.MouseAutoheightL });

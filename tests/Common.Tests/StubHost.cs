@@ -57,7 +57,14 @@ namespace Common.Tests
 
         public string[] Posted()
         {
-            return Lines("calls").Where(l => l.StartsWith("PostMessage " + MainWindow + " 1125 ")).Select(l => l.Substring(("PostMessage " + MainWindow + " 1125 ").Length)).ToArray();
+            string prefix = "PostMessage " + MainWindow + " 1125 ";
+            return Lines("calls").Where(l => l.StartsWith(prefix)).Select(l => l.Substring(prefix.Length)).ToArray();
+        }
+
+        /// <summary>Count zero bytes in hex, as the stand-in writes a report's padding.</summary>
+        public static string Zeros(int count)
+        {
+            return string.Join(" ", Enumerable.Repeat("00", count));
         }
 
         /// <summary>Sends a last report whose effect is seen, so that all before it were handled.</summary>
