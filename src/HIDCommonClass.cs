@@ -385,6 +385,16 @@ namespace Common
             try
             {
                 myDeviceDetectedMouse = false;
+                // The handles of an earlier probe are closed before this one replaces them.
+                if (hidHandleMouse != null)
+                {
+                    hidHandleMouse.Close();
+                }
+                if (readHandleMouse != null)
+                {
+                    readHandleMouse.Close();
+                    writeHandleMouse.Close();
+                }
                 Hid.HidD_GetHidGuid(ref hidGuid);
                 deviceInfoSet = DeviceManagement.SetupDiGetClassDevs(ref hidGuid, IntPtr.Zero, IntPtr.Zero, DeviceManagement.DIGCF_PRESENT | DeviceManagement.DIGCF_INTERFACEDEVICE);
                 myMemberIndex = 0;
@@ -436,6 +446,10 @@ namespace Common
                         success = DeviceManagement.SetupDiGetDeviceInterfaceDetail(deviceInfoSet,
                           ref deviceInterfaceData, IntPtr.Zero, 0, ref MyDevicePathName, IntPtr.Zero);
 
+                        if (detailDataBuffer != IntPtr.Zero)
+                        {
+                            Marshal.FreeHGlobal(detailDataBuffer);
+                        }
                         detailDataBuffer = Marshal.AllocHGlobal(MyDevicePathName);
                         // cbSize must be the size of the fixed part of
                         // SP_DEVICE_INTERFACE_DETAIL_DATA, not the whole buffer. That is 4 plus
@@ -622,6 +636,16 @@ namespace Common
             try
             {
                 myDeviceDetected = false;
+                // The handles of an earlier probe are closed before this one replaces them.
+                if (hidHandle != null)
+                {
+                    hidHandle.Close();
+                }
+                if (readHandle != null)
+                {
+                    readHandle.Close();
+                    writeHandle.Close();
+                }
                 Hid.HidD_GetHidGuid(ref hidGuid);   
                 deviceInfoSet = DeviceManagement.SetupDiGetClassDevs(ref hidGuid, IntPtr.Zero, IntPtr.Zero, DeviceManagement.DIGCF_PRESENT | DeviceManagement.DIGCF_INTERFACEDEVICE);
                 myMemberIndex = 0;
@@ -673,6 +697,10 @@ namespace Common
                         success = DeviceManagement.SetupDiGetDeviceInterfaceDetail(deviceInfoSet,
                           ref deviceInterfaceData, IntPtr.Zero, 0, ref MyDevicePathName, IntPtr.Zero);
 
+                        if (detailDataBuffer != IntPtr.Zero)
+                        {
+                            Marshal.FreeHGlobal(detailDataBuffer);
+                        }
                         detailDataBuffer = Marshal.AllocHGlobal((Int32)MyDevicePathName);
                         Marshal.WriteInt32(detailDataBuffer, (IntPtr.Size == 4) ?
                           (4 + Marshal.SystemDefaultCharSize) : 8);
@@ -690,8 +718,6 @@ namespace Common
                               FileIO.FILE_SHARE_READ | FileIO.FILE_SHARE_WRITE, IntPtr.Zero,
                               FileIO.OPEN_EXISTING, 0x40000000, 0);
 
-                            // On a handle that opened but whose attributes could not be read, the
-                            // handle is left open and the next iteration overwrites hidHandle.
                             if (!hidHandle.IsInvalid)
                             {
 
@@ -709,6 +735,11 @@ namespace Common
                                         myDeviceDetected = false;
                                         hidHandle.Close();
                                     }
+                                }
+                                else
+                                {
+                                    myDeviceDetected = false;
+                                    hidHandle.Close();
                                 }
                             }
                             else
@@ -942,7 +973,7 @@ namespace Common
                 // The loop is polled once per pass, and each pass waits at most 200 ms for a
                 // report, so after endthread is set the thread leaves within about one wait plus
                 // the handling of any report in hand. An exception anywhere in the loop ends the
-                // thread silently through the empty catch.
+                // thread through the catch, which sets endthread.
                 while (!endthread)
                 {
                     if ((readHandle != null) || (!readHandle.IsInvalid))
@@ -1399,6 +1430,7 @@ namespace Common
             }
             catch (Exception)
             {
+                endthread = true;
             }
         }
         /// <summary>
@@ -1745,6 +1777,7 @@ namespace Common
             }
             catch (Exception)
             {
+                endthreadMouse = true;
             }
         }
         /// <summary>

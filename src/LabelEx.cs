@@ -137,7 +137,7 @@ namespace Common
                 default:
                     // The 8-pixel pen is centred on edges that lie on the client bounds, so only
                     // about 4 pixels of each side show.
-                    using (Pen mpen = new System.Drawing.Pen(new System.Drawing.SolidBrush(Color.Brown), 8))
+                    using (Pen mpen = new System.Drawing.Pen(Color.Brown, 8))
                     {
                         Rectangle iRectang = new Rectangle(new Point(0, 0), new Size(this.Width, this.Height));
                         gs.DrawRectangle(mpen, iRectang);
@@ -213,8 +213,8 @@ namespace Common
             gs.DrawImage(Resource1.TK500_宏命令选项框, pRectangle);
 
             using (SolidBrush mybrush = new SolidBrush(Color.White))
+            using (StringFormat stringFormat = new StringFormat())
             {
-                StringFormat stringFormat = new StringFormat();
                 stringFormat.LineAlignment = System.Drawing.StringAlignment.Center;//设置标题出现的行，在此设置为矩形区域垂直居中
 
                 stringFormat.Alignment = StringAlignment.Center;
@@ -223,7 +223,7 @@ namespace Common
                 // shifted rectangle.
                 if (islibrary)
                 {
-                    gs.DrawString(title, this.Font, new SolidBrush(Color.Black),
+                    gs.DrawString(title, this.Font, Brushes.Black,
                         new PointF(40, (this.Height - 14) / 2));
                 }
                 else
@@ -245,8 +245,13 @@ namespace Common
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics gs = e.Graphics;
-            gs.DrawPath(new Pen(new SolidBrush(Color.Red)), DrawRoundRect(0, 0, this.Width - 1, this.Height - 1, 15));
-            gs.DrawPath(new Pen(new SolidBrush(Color.Red)), DrawRoundRect(10, 0, this.Width - 10, this.Height - 10, 13));
+            using (Pen pen = new Pen(Color.Red))
+            using (Drawing2D.GraphicsPath outer = DrawRoundRect(0, 0, this.Width - 1, this.Height - 1, 15),
+                inner = DrawRoundRect(10, 0, this.Width - 10, this.Height - 10, 13))
+            {
+                gs.DrawPath(pen, outer);
+                gs.DrawPath(pen, inner);
+            }
             base.OnPaint(e);
         }
 
@@ -271,10 +276,11 @@ namespace Common
         /// </summary>
         public void SetWindowRegion(int width, int height)
         {
-            Drawing2D.GraphicsPath FormPath = new Drawing2D.GraphicsPath();
             Rectangle rect = new Rectangle(0, 0, width, height);
-            FormPath = GetRoundedRectPath(rect, 8);
-            this.Region = new Region(FormPath);
+            using (Drawing2D.GraphicsPath FormPath = GetRoundedRectPath(rect, 8))
+            {
+                this.Region = new Region(FormPath);
+            }
 
         }
 

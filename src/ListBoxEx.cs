@@ -262,11 +262,18 @@ namespace Common
         private void PaintInitialize()
         {
             // Unset colours fall back to black, black, light steel blue and white. New brushes and
-            // a pen are made on every paint.
+            // a pen are made on every paint, and those of the last paint are released.
             TitleColor = TitleColor.IsEmpty ? Color.Black : TitleColor;
             DescriptionColor = DescriptionColor.IsEmpty ? Color.Black : DescriptionColor;
             BodyColor = BodyColor.IsEmpty ? Color.LightSteelBlue : BodyColor;
             SelectedColor = SelectedColor.IsEmpty ? Color.White : SelectedColor;
+            if (BorderPens != null)
+            {
+                TitleBrush.Dispose();
+                DescriptionBrush.Dispose();
+                BorderPens.Dispose();
+                SelectedBrush.Dispose();
+            }
             TitleBrush = new SolidBrush(TitleColor);
             DescriptionBrush = new SolidBrush(DescriptionColor);
             BorderPens = new Pen(BodyColor);

@@ -130,7 +130,10 @@ namespace Common
 
         private void DrawSelectItems(PaintEventArgs pe, int Index, Rectangle rec)
         {
-            pe.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(46, 78, 137)), rec);
+            using (SolidBrush highlight = new SolidBrush(Color.FromArgb(46, 78, 137)))
+            {
+                pe.Graphics.FillRectangle(highlight, rec);
+            }
             // Title text sits at x 80, 26 pixels below the row top.
             pe.Graphics.DrawString(((ListBoxItem)(Items[Index])).Title, Font, TitleBrush, 80, rec.Y + (ItemHeight - 24));
 
@@ -224,16 +227,19 @@ namespace Common
         }
 
         /// <summary>
-        /// Paints at once and refreshes before opening the editor. A row must be selected, because
-        /// with SelectedIndex -1 the Items lookup throws.
+        /// Paints at once and refreshes before opening the editor. With no row selected, no editor
+        /// opens.
         /// </summary>
         protected override void OnMouseDoubleClick(MouseEventArgs e)
         {
-            PaintEventArgs ret = new PaintEventArgs(CreateGraphics(), ClientRectangle);
-            OnPaint(ret);
+            using (Graphics g = CreateGraphics())
+            {
+                PaintEventArgs ret = new PaintEventArgs(g, ClientRectangle);
+                OnPaint(ret);
+            }
             Refresh();
             base.OnMouseDoubleClick(e);
-            if (canDoubleClick)
+            if (canDoubleClick && SelectedIndex >= 0)
             {
                 int index = this.SelectedIndex;
                 clickItem = (ListBoxItem)Items[this.SelectedIndex];
@@ -297,6 +303,13 @@ namespace Common
             BodyColor = BodyColor.IsEmpty ? Color.LightSteelBlue : BodyColor;
             SelectedColor = SelectedColor.IsEmpty ? Color.White : SelectedColor;
             //设置画彩
+            if (BorderPens != null)
+            {
+                TitleBrush.Dispose();
+                DescriptionBrush.Dispose();
+                BorderPens.Dispose();
+                SelectedBrush.Dispose();
+            }
             TitleBrush = new SolidBrush(TitleColor);
             DescriptionBrush = new SolidBrush(DescriptionColor);
             BorderPens = new Pen(BodyColor);

@@ -157,6 +157,11 @@ namespace Common.Tests
                 Press(list.Editor, '\r');
                 Assert.False(list.Editor.Visible);
                 Assert.Equal("Copy all", item.Title);
+
+                // A double-click with no row selected opens no editor.
+                list.SelectedIndex = -1;
+                list.DoubleClickRow();
+                Assert.False(list.Editor.Visible);
             }
             finally { list.FindForm().Dispose(); }
         }
