@@ -231,7 +231,7 @@ namespace Common
             // into false.
             try
             {
-                bool tem = false;
+                bool found = false;
                 endthread = true;
                 if (myThread != null)
                 {
@@ -250,7 +250,7 @@ namespace Common
                     devicePathNameList.Clear();
                     KeyBoardVID = Convert.ToInt32(ConfigurationManager.AppSettings["KG611KeyboardVID"].ToString(), 16);
                     KeyBoardPID = Convert.ToInt32(ConfigurationManager.AppSettings["KG611KeyboardPID"].ToString(), 16);
-                    tem = FindTheHid(KeyBoardVID, KeyBoardPID, 1);
+                    found = FindTheHid(KeyBoardVID, KeyBoardPID, 1);
                     // This is reset after the first probe, so only the two update-ID probes below
                     // can leave it true.
                     IsKeyboardinUpdateMode = false;
@@ -266,7 +266,7 @@ namespace Common
                     devicePathNameList.Clear();
                     KeyBoardVID = Convert.ToInt32(ConfigurationManager.AppSettings["TK500UPDATEVID"].ToString(), 16);
                     KeyBoardPID = Convert.ToInt32(ConfigurationManager.AppSettings["TK500UPDATEPID"].ToString(), 16);
-                    tem = FindTheHid(KeyBoardVID, KeyBoardPID, 1);
+                    found = FindTheHid(KeyBoardVID, KeyBoardPID, 1);
 
                     // A match on an update ID is recorded as no device, because the keyboard is
                     // then in its update state.
@@ -280,7 +280,7 @@ namespace Common
                     devicePathNameList.Clear();
                     KeyBoardVID = Convert.ToInt32(ConfigurationManager.AppSettings["NEWUPDATEVID"].ToString(), 16);
                     KeyBoardPID = Convert.ToInt32(ConfigurationManager.AppSettings["NEWUPDATEPID"].ToString(), 16);
-                    tem = FindTheHid(KeyBoardVID, KeyBoardPID, 1);
+                    found = FindTheHid(KeyBoardVID, KeyBoardPID, 1);
 
                     if (!endthread)
                     {
@@ -288,7 +288,7 @@ namespace Common
                     }
                 }
                 
-                return tem;
+                return found;
             }
             catch (Exception)
             {
@@ -309,7 +309,7 @@ namespace Common
 
             try
             {
-                bool tem = false;
+                bool found = false;
                 endthreadMouse = true;
                 if (myMouseThread != null)
                 {
@@ -328,8 +328,8 @@ namespace Common
                     devicePathNameList.Clear();
                     MouseVID = Convert.ToInt32(ConfigurationManager.AppSettings["MG400VIDMouse"].ToString(), 16);
                     MousePID = Convert.ToInt32(ConfigurationManager.AppSettings["MG400PIDMouse"].ToString(), 16);
-                    tem = FindTheHidMouse(MouseVID, MousePID, 1);
-                    if (tem)
+                    found = FindTheHidMouse(MouseVID, MousePID, 1);
+                    if (found)
                     {
                         mouseType = HIDCommonClass.MouseType.MG400;
                         FileIO.PostMessage(frmMainHandle, 1125, 4000,0);
@@ -341,15 +341,15 @@ namespace Common
                     devicePathNameList.Clear();
                     MouseVID = Convert.ToInt32(ConfigurationManager.AppSettings["MG400AVIDMouse"].ToString(), 16);
                     MousePID = Convert.ToInt32(ConfigurationManager.AppSettings["MG400APIDMouse"].ToString(), 16);
-                    tem = FindTheHidMouse(MouseVID, MousePID, 1);  
-                    if (tem)
+                    found = FindTheHidMouse(MouseVID, MousePID, 1);  
+                    if (found)
                     {
                         mouseType = HIDCommonClass.MouseType.MG400A;
                         FileIO.PostMessage(frmMainHandle, 1125, 4001,0);
                     }
                 }
 
-                return tem;
+                return found;
             }
             catch (Exception)
             {
@@ -376,7 +376,7 @@ namespace Common
             int myMemberIndex = 0;
             bool tem = false;
             bool IsPathOutput = true;
-            int MyDevicePathName = 0;
+            int bufferSize = 0;
             IntPtr detailDataBuffer = IntPtr.Zero;
             IntPtr deviceInfoSet = IntPtr.Zero;
             DeviceManagement.SP_DEVICE_INTERFACE_DATA deviceInterfaceData = new DeviceManagement.SP_DEVICE_INTERFACE_DATA();
@@ -414,9 +414,8 @@ namespace Common
                         {
                             try
                             {
-                                foreach (string SA in devicePathNameList)
+                                foreach (string myString in devicePathNameList)
                                 {
-                                    string myString = SA;
                                     // This runs when enumeration ends after a match. The match is
                                     // case-sensitive, so the path must hold the lowercase hex
                                     // digits that Convert.ToString(x, 16) yields.
@@ -424,8 +423,8 @@ namespace Common
                                     {
                                         // "00" plus the lowercase hex PID: for PID 0x1A2B this is
                                         // "001a2b".
-                                        string AA = Convert.ToString("00" + Convert.ToString(myProductID, 16));
-                                        if (myString.IndexOf("mi_01") > -1 && (myString.IndexOf(AA) > -1))
+                                        string paddedPid = "00" + Convert.ToString(myProductID, 16);
+                                        if (myString.IndexOf("mi_01") > -1 && (myString.IndexOf(paddedPid) > -1))
                                         {
                                             myDeviceDetectedMouse = true;
                                             myDevicePathOutputMouse = myString;
@@ -441,16 +440,16 @@ namespace Common
                     }
                     else
                     {
-                        // The first call passes no buffer and only fills MyDevicePathName with the
+                        // The first call passes no buffer and only fills bufferSize with the
                         // size needed for the detail structure.
                         success = DeviceManagement.SetupDiGetDeviceInterfaceDetail(deviceInfoSet,
-                          ref deviceInterfaceData, IntPtr.Zero, 0, ref MyDevicePathName, IntPtr.Zero);
+                          ref deviceInterfaceData, IntPtr.Zero, 0, ref bufferSize, IntPtr.Zero);
 
                         if (detailDataBuffer != IntPtr.Zero)
                         {
                             Marshal.FreeHGlobal(detailDataBuffer);
                         }
-                        detailDataBuffer = Marshal.AllocHGlobal(MyDevicePathName);
+                        detailDataBuffer = Marshal.AllocHGlobal(bufferSize);
                         // cbSize must be the size of the fixed part of
                         // SP_DEVICE_INTERFACE_DETAIL_DATA, not the whole buffer. That is 4 plus
                         // one character (6 for Unicode) in a 32-bit process, and 8 in a 64-bit
@@ -458,7 +457,7 @@ namespace Common
                         Marshal.WriteInt32(detailDataBuffer, (IntPtr.Size == 4) ?
                           (4 + Marshal.SystemDefaultCharSize) : 8);
                         success = (DeviceManagement.SetupDiGetDeviceInterfaceDetail(deviceInfoSet,
-                          ref deviceInterfaceData, detailDataBuffer, MyDevicePathName, ref MyDevicePathName, IntPtr.Zero));
+                          ref deviceInterfaceData, detailDataBuffer, bufferSize, ref bufferSize, IntPtr.Zero));
 
                         // The path string follows the 4-byte cbSize field.
                         IntPtr pDevicePathName = new IntPtr(detailDataBuffer.ToInt64() + 4);
@@ -508,13 +507,12 @@ namespace Common
                         {
                             try
                             {
-                                foreach (string A in devicePathNameList)
+                                foreach (string myString in devicePathNameList)
                                 {
-                                    string myString = A;
                                     if (myString.IndexOf(Convert.ToString(myVendorID, 16)) > -1)
                                     {
-                                        string AA = Convert.ToString("00" + Convert.ToString(myProductID, 16));
-                                        if (myString.IndexOf("mi_01") > -1 && (myString.IndexOf(AA) > -1))
+                                        string paddedPid = "00" + Convert.ToString(myProductID, 16);
+                                        if (myString.IndexOf("mi_01") > -1 && (myString.IndexOf(paddedPid) > -1))
                                         {
                                             myDevicePathOutputMouse = myString;
                                         }
@@ -600,8 +598,7 @@ namespace Common
 
                             ParameterizedThreadStart pts = new ParameterizedThreadStart(MyThreadMouseMethod);
                             myMouseThread = new Thread(pts);
-                            object frmMain1 = null;
-                            myMouseThread.Start(frmMain1);
+                            myMouseThread.Start(null);
                             myMouseThread.IsBackground = true;
                         }
 
@@ -627,7 +624,7 @@ namespace Common
             int myMemberIndex = 0;
             bool tem = false;
             bool IsPathOutput = true;
-            int MyDevicePathName = 0;
+            int bufferSize = 0;
             IntPtr detailDataBuffer = IntPtr.Zero;
             IntPtr deviceInfoSet = IntPtr.Zero;
             DeviceManagement.SP_DEVICE_INTERFACE_DATA deviceInterfaceData = new DeviceManagement.SP_DEVICE_INTERFACE_DATA();
@@ -665,9 +662,8 @@ namespace Common
                         {
                             try
                             {
-                                foreach (string A in devicePathNameList)
+                                foreach (string myString in devicePathNameList)
                                 {
-                                    string myString = A;
                                     if (myString.IndexOf(Convert.ToString(KeyBoardPID, 16)) > -1)
                                     {
                                         if (myString.IndexOf("mi_01") > -1 && myString.IndexOf(Convert.ToString(KeyBoardPID, 16)) > -1 && myString.IndexOf("col06") > -1)
@@ -695,17 +691,17 @@ namespace Common
                     else
                     {
                         success = DeviceManagement.SetupDiGetDeviceInterfaceDetail(deviceInfoSet,
-                          ref deviceInterfaceData, IntPtr.Zero, 0, ref MyDevicePathName, IntPtr.Zero);
+                          ref deviceInterfaceData, IntPtr.Zero, 0, ref bufferSize, IntPtr.Zero);
 
                         if (detailDataBuffer != IntPtr.Zero)
                         {
                             Marshal.FreeHGlobal(detailDataBuffer);
                         }
-                        detailDataBuffer = Marshal.AllocHGlobal((Int32)MyDevicePathName);
+                        detailDataBuffer = Marshal.AllocHGlobal(bufferSize);
                         Marshal.WriteInt32(detailDataBuffer, (IntPtr.Size == 4) ?
                           (4 + Marshal.SystemDefaultCharSize) : 8);
                         success = (DeviceManagement.SetupDiGetDeviceInterfaceDetail(deviceInfoSet,
-                          ref deviceInterfaceData, detailDataBuffer, MyDevicePathName, ref MyDevicePathName, IntPtr.Zero));
+                          ref deviceInterfaceData, detailDataBuffer, bufferSize, ref bufferSize, IntPtr.Zero));
                         IntPtr pDevicePathName = new IntPtr(detailDataBuffer.ToInt64() + 4);
                         string devicePathName = Marshal.PtrToStringAuto(pDevicePathName);
 
@@ -752,9 +748,8 @@ namespace Common
                         {
                             try
                             {
-                                foreach (string A in devicePathNameList)
+                                foreach (string myString in devicePathNameList)
                                 {
-                                    string myString = A;
                                     if (myString.IndexOf(Convert.ToString(myProductID, 16)) > -1)
                                     {
                                         if (myString.IndexOf("mi_01") > -1 && (myString.IndexOf(Convert.ToString(myVendorID, 16)) > -1 && myString.IndexOf("col06") > -1))
@@ -840,8 +835,7 @@ namespace Common
 
                             ParameterizedThreadStart pts = new ParameterizedThreadStart(MyThreadMethod);
                             myThread = new Thread(pts);
-                            object frmMainHandle1 = null;
-                            myThread.Start(frmMainHandle1);
+                            myThread.Start(null);
                         }
 
                     }
@@ -851,9 +845,8 @@ namespace Common
                 // keyboard in its update state.
                 if (!myDeviceDetected)
                 {
-                    foreach (string A in devicePathNameList)
+                    foreach (string myString in devicePathNameList)
                     {
-                        string myString = A;
                         if (myString.IndexOf(Convert.ToString(myProductID, 16)) > -1)
                         {
                             if (myString.IndexOf(Convert.ToString(myVendorID, 16)) > -1)
@@ -915,7 +908,7 @@ namespace Common
             Int32 numberOfInputBuffers = 0;
             try
             {
-                bool tem = MyHid.GetNumberOfInputBuffers(hidHandle, ref numberOfInputBuffers);
+                MyHid.GetNumberOfInputBuffers(hidHandle, ref numberOfInputBuffers);
             }
             catch (Exception ex)
             {
@@ -928,7 +921,7 @@ namespace Common
             Int32 numberOfInputBuffers = 0;
             try
             {
-                bool tem = MyHid.GetNumberOfInputBuffers(hidHandleMouse, ref numberOfInputBuffers);
+                MyHid.GetNumberOfInputBuffers(hidHandleMouse, ref numberOfInputBuffers);
             }
             catch (Exception ex)
             {
@@ -944,20 +937,16 @@ namespace Common
             IntPtr pOverlapped = IntPtr.Zero;
             IntPtr DataBuffer = IntPtr.Zero;
             int MyDataRead = 0;
-            int MyDataWrite = 0;
             bool result;
 
             byte[] reportBuff = null;
-            byte[] returnreportBuff = null;
             Int32 numberOfDeviceBuffers = 0;
-            DateTime Tmp = DateTime.Now;
             try
             {
                 // MyHid.Capabilities is shared with the mouse. It holds whichever device
                 // FindTheHid or FindTheHidMouse matched last, and its input report length sizes
                 // both buffers.
                 reportBuff = new byte[MyHid.Capabilities.InputReportByteLength];
-                returnreportBuff = new byte[MyHid.Capabilities.InputReportByteLength];
 
 
                 Hid.HidD_GetNumInputBuffers(readHandle, ref numberOfDeviceBuffers);
@@ -993,9 +982,9 @@ namespace Common
 
                         // The wait is capped at 200 ms so the endthread flag is rechecked at least
                         // that often even when the device sends nothing.
-                        Int32 result1 = FileIO.WaitForSingleObject(DeviceEvent, 200);
+                        Int32 waitResult = FileIO.WaitForSingleObject(DeviceEvent, 200);
 
-                        switch (result1)
+                        switch (waitResult)
                         {
                             case (FileIO.WAIT_OBJECT_0):
                                 {
@@ -1005,10 +994,10 @@ namespace Common
                                     // Byte 0 is the report ID and byte 1 is the command.
                                     Array.Clear(reportBuff, 0, reportBuff.Length);
                                     Marshal.Copy(DataBuffer, reportBuff, 0, MyDataRead);
-                                    byte P = reportBuff[1];
+                                    byte command = reportBuff[1];
                                     #region
 
-                                    switch (P)
+                                    switch (command)
                                     {
                                         case 0x01:
                                             {
@@ -1078,26 +1067,24 @@ namespace Common
                                                             case 0x01:
                                                                 {
                                                                     // Virtual keys Alt, Space and X.
-                                                                    List<int> ALT = new List<int>();
-                                                                    ALT.Add(0x12);
-                                                                    ALT.Add(0x20);
-                                                                    ALT.Add(0x58);
+                                                                    List<int> keys = new List<int>();
+                                                                    keys.Add(0x12);
+                                                                    keys.Add(0x20);
+                                                                    keys.Add(0x58);
                                                                     // All keys go down first in list order, so the
                                                                     // system sees them held together. Flag 1 is
                                                                     // KEYEVENTF_EXTENDEDKEY.
-                                                                    foreach (int i in ALT)
+                                                                    foreach (int i in keys)
                                                                     {
-                                                                        int i1 = (int)i;
-                                                                        FileIO.keybd_event((byte)i1, FileIO.MapVirtualKey((byte)i1, 0), 1, 0);
+                                                                        FileIO.keybd_event((byte)i, FileIO.MapVirtualKey((byte)i, 0), 1, 0);
                                                                     }
-                                                                    foreach (byte b in ALT)
+                                                                    foreach (int i in keys)
                                                                     {
-                                                                        int i1 = (byte)b;
                                                                         // Each key is released twice: first as an extended
                                                                         // key (flags 3), then as a plain one (flags 2), so
                                                                         // no key is left held whichever way it was taken.
-                                                                        FileIO.keybd_event((byte)i1, FileIO.MapVirtualKey((byte)i1, 0), 3, 0);
-                                                                        FileIO.keybd_event((byte)i1, 0, 2, 0);
+                                                                        FileIO.keybd_event((byte)i, FileIO.MapVirtualKey((byte)i, 0), 3, 0);
+                                                                        FileIO.keybd_event((byte)i, 0, 2, 0);
                                                                     }
                                                                 }
                                                                 break;
@@ -1105,20 +1092,18 @@ namespace Common
                                                                 {
                                                                     // Virtual keys Alt, Space and N, pressed and
                                                                     // released as in case 0x01.
-                                                                    List<int> ALT = new List<int>();
-                                                                    ALT.Add(0x12);
-                                                                    ALT.Add(0x20);
-                                                                    ALT.Add(0x4E);
-                                                                    foreach (int i in ALT)
+                                                                    List<int> keys = new List<int>();
+                                                                    keys.Add(0x12);
+                                                                    keys.Add(0x20);
+                                                                    keys.Add(0x4E);
+                                                                    foreach (int i in keys)
                                                                     {
-                                                                        int i1 = (int)i;
-                                                                        FileIO.keybd_event((byte)i1, FileIO.MapVirtualKey((byte)i1, 0), 1, 0);
+                                                                        FileIO.keybd_event((byte)i, FileIO.MapVirtualKey((byte)i, 0), 1, 0);
                                                                     }
-                                                                    foreach (int i in ALT)
+                                                                    foreach (int i in keys)
                                                                     {
-                                                                        int i1 = (int)i;
-                                                                        FileIO.keybd_event((byte)i1, FileIO.MapVirtualKey((byte)i1, 0), 3, 0);
-                                                                        FileIO.keybd_event((byte)i1, 0, 2, 0);
+                                                                        FileIO.keybd_event((byte)i, FileIO.MapVirtualKey((byte)i, 0), 3, 0);
+                                                                        FileIO.keybd_event((byte)i, 0, 2, 0);
                                                                     }
                                                                 }
                                                                 break;
@@ -1130,40 +1115,36 @@ namespace Common
                                                             case 0x04:
                                                                 {
                                                                     // Virtual keys left Windows, Ctrl and D.
-                                                                    List<int> ALT = new List<int>();
-                                                                    ALT.Add(0x5B);
-                                                                    ALT.Add(0x11);
-                                                                    ALT.Add(0x44);
-                                                                    foreach (int i in ALT)
+                                                                    List<int> keys = new List<int>();
+                                                                    keys.Add(0x5B);
+                                                                    keys.Add(0x11);
+                                                                    keys.Add(0x44);
+                                                                    foreach (int i in keys)
                                                                     {
-                                                                        int i1 = (int)i;
-                                                                        FileIO.keybd_event((byte)i1, FileIO.MapVirtualKey((byte)i1, 0), 1, 0);
+                                                                        FileIO.keybd_event((byte)i, FileIO.MapVirtualKey((byte)i, 0), 1, 0);
                                                                     }
-                                                                    foreach (int i in ALT)
+                                                                    foreach (int i in keys)
                                                                     {
-                                                                        int i1 = (int)i;
-                                                                        FileIO.keybd_event((byte)i1, FileIO.MapVirtualKey((byte)i1, 0), 3, 0);
-                                                                        FileIO.keybd_event((byte)i1, 0, 2, 0);
+                                                                        FileIO.keybd_event((byte)i, FileIO.MapVirtualKey((byte)i, 0), 3, 0);
+                                                                        FileIO.keybd_event((byte)i, 0, 2, 0);
                                                                     }
                                                                 }
                                                                 break;
                                                             case 0x05:
                                                                 {
                                                                     // Virtual keys left Windows, Ctrl and F4.
-                                                                    List<int> ALT = new List<int>();
-                                                                    ALT.Add(0x5B);
-                                                                    ALT.Add(0x11);
-                                                                    ALT.Add(0x73);
-                                                                    foreach (int i in ALT)
+                                                                    List<int> keys = new List<int>();
+                                                                    keys.Add(0x5B);
+                                                                    keys.Add(0x11);
+                                                                    keys.Add(0x73);
+                                                                    foreach (int i in keys)
                                                                     {
-                                                                        int i1 = (int)i;
-                                                                        FileIO.keybd_event((byte)i1, FileIO.MapVirtualKey((byte)i1, 0), 1, 0);
+                                                                        FileIO.keybd_event((byte)i, FileIO.MapVirtualKey((byte)i, 0), 1, 0);
                                                                     }
-                                                                    foreach (int i in ALT)
+                                                                    foreach (int i in keys)
                                                                     {
-                                                                        int i1 = (int)i;
-                                                                        FileIO.keybd_event((byte)i1, FileIO.MapVirtualKey((byte)i1, 0), 3, 0);
-                                                                        FileIO.keybd_event((byte)i1, 0, 2, 0);
+                                                                        FileIO.keybd_event((byte)i, FileIO.MapVirtualKey((byte)i, 0), 3, 0);
+                                                                        FileIO.keybd_event((byte)i, 0, 2, 0);
                                                                     }
                                                                 }
                                                                 break;
@@ -1198,7 +1179,6 @@ namespace Common
                                         case 0x06:
                                             {
                                                 KeyBoardMode = reportBuff[2];
-                                                int Temp = (int)reportBuff[4];
                                                 // Mode_event fires only when byte 4 is zero and a
                                                 // handler is attached. In every other case the mode
                                                 // byte goes to the main window as message 1099.
@@ -1224,8 +1204,8 @@ namespace Common
                                                         // and that ends the reader thread.
                                                         if (reportBuff[4] != 0)//有数据
                                                         {
-                                                            int temp = (int)reportBuff[4];//数据长度
-                                                            for (int i = 0; i < temp; i++)
+                                                            int length = reportBuff[4];//数据长度
+                                                            for (int i = 0; i < length; i++)
                                                             {
                                                                 //宏名录制状态表添加数据
                                                                 MacroNameList.myMacroData.Add(reportBuff[i + 5]);
@@ -1251,13 +1231,12 @@ namespace Common
                                                             // The last byte is always zero and is never read.
                                                             byte[] newname = new byte[31];
                                                             Array.Copy(reportBuff, 5, newname, 0, 30);
-                                                            string ss = ByteTOWore(newname);
                                                             MacroNameStruct macroName = new MacroNameStruct();
                                                             macroName.Size = reportBuff[35] << 8;
                                                             macroName.Size = macroName.Size | reportBuff[36];
                                                             macroName.MacroID = reportBuff[3];
                                                             macroName.PowerType = reportBuff[4];
-                                                            macroName.Name = ss;
+                                                            macroName.Name = ByteTOWore(newname);
                                                             MacroNameList.myMacroName.Add(macroName);
                                                         }
                                                         else
@@ -1268,8 +1247,8 @@ namespace Common
                                                     case 0x03:
                                                         if (reportBuff[4] != 0)
                                                         {
-                                                            int temp = (int)reportBuff[4];//数据长度
-                                                            for (int i = 0; i < temp; i++)
+                                                            int length = reportBuff[4];//数据长度
+                                                            for (int i = 0; i < length; i++)
                                                             {
                                                                 //宏名录制状态表添加数据
                                                                 MacroNameList.myInfoData.Add(reportBuff[i + 5]);
@@ -1298,27 +1277,26 @@ namespace Common
                                             break;
                                         case 0x0B:
                                             {
-                                                int temp = System.Convert.ToInt32(reportBuff[2]);
-                                                switch (temp)
+                                                switch (reportBuff[2])
                                                 {
                                                     // Byte 6 is stored as the colour of the current
                                                     // light type, and only for types 1, 5 and 6. The
                                                     // type is passed with message 2211.
                                                     case 0x02:                                                        
-                                                            KeyboardlightType = System.Convert.ToInt32(reportBuff[3]);
-                                                            KeyboardlightLV = System.Convert.ToInt32(reportBuff[4]);
-                                                            KeyboardlightSpeed = System.Convert.ToInt32(reportBuff[5]);
+                                                            KeyboardlightType = reportBuff[3];
+                                                            KeyboardlightLV = reportBuff[4];
+                                                            KeyboardlightSpeed = reportBuff[5];
                                                             if (KeyboardlightType == 1)
                                                             {
-                                                                KeyboardlightMode1Color = System.Convert.ToInt32(reportBuff[6]);
+                                                                KeyboardlightMode1Color = reportBuff[6];
                                                             }
                                                             else if (KeyboardlightType == 0x05)
                                                             {
-                                                                KeyboardlightMode5Color = System.Convert.ToInt32(reportBuff[6]);
+                                                                KeyboardlightMode5Color = reportBuff[6];
                                                             }
                                                             else if (KeyboardlightType == 0x06)
                                                             {
-                                                                KeyboardlightMode6Color = System.Convert.ToInt32(reportBuff[6]);
+                                                                KeyboardlightMode6Color = reportBuff[6];
                                                             }
                                                             FileIO.PostMessage(frmMainHandle, 1125, 2211, reportBuff[3]);
                                                         break;
@@ -1326,12 +1304,12 @@ namespace Common
                                                     // 6–8. No message is posted.
                                                     case 0x03:
                                                         {
-                                                            KeyboardlightType = System.Convert.ToInt32(reportBuff[3]);
-                                                            KeyboardlightLV = System.Convert.ToInt32(reportBuff[4]);
-                                                            KeyboardlightSpeed = System.Convert.ToInt32(reportBuff[5]);
-                                                            KeyboardlightMode1Color = System.Convert.ToInt32(reportBuff[6]);
-                                                            KeyboardlightMode5Color = System.Convert.ToInt32(reportBuff[7]);
-                                                            KeyboardlightMode6Color = System.Convert.ToInt32(reportBuff[8]);
+                                                            KeyboardlightType = reportBuff[3];
+                                                            KeyboardlightLV = reportBuff[4];
+                                                            KeyboardlightSpeed = reportBuff[5];
+                                                            KeyboardlightMode1Color = reportBuff[6];
+                                                            KeyboardlightMode5Color = reportBuff[7];
+                                                            KeyboardlightMode6Color = reportBuff[8];
 
                                                         }break;
                                                     case 0x05:
@@ -1378,9 +1356,9 @@ namespace Common
                                             break;
                                         case 0x0F:
                                             {
-                                                WaveColorR = Convert.ToInt32(reportBuff[3]);
-                                                WaveColorG = Convert.ToInt32(reportBuff[4]);
-                                                WaveColorB = Convert.ToInt32(reportBuff[5]);
+                                                WaveColorR = reportBuff[3];
+                                                WaveColorG = reportBuff[4];
+                                                WaveColorB = reportBuff[5];
                                             }
                                             break;
                                         case 0x64:
@@ -1462,17 +1440,13 @@ namespace Common
             IntPtr pOverlapped = IntPtr.Zero;
             IntPtr DataBuffer = IntPtr.Zero;
             int MyDataRead = 0;
-            int MyDataWrite = 0;
             bool result;
 
             byte[] reportBuff = null;
-            byte[] returnreportBuff = null;
             Int32 numberOfDeviceBuffers = 0;
-            DateTime Tmp = DateTime.Now;
             try
             {
                 reportBuff = new byte[MyHid.Capabilities.InputReportByteLength];
-                returnreportBuff = new byte[MyHid.Capabilities.InputReportByteLength];
 
 
                 Hid.HidD_GetNumInputBuffers(readHandleMouse, ref numberOfDeviceBuffers);
@@ -1496,18 +1470,18 @@ namespace Common
                             MyError = Hid.GetLastError();
                             MyError = Marshal.GetLastWin32Error();
                         }
-                        Int32 result1 = FileIO.WaitForSingleObject(DeviceEvent, 200);
-                        switch (result1)
+                        Int32 waitResult = FileIO.WaitForSingleObject(DeviceEvent, 200);
+                        switch (waitResult)
                         {
                             case (FileIO.WAIT_OBJECT_0):
                                 {
                                     FileIO.GetOverlappedResult(readHandleMouse, pOverlapped, ref MyDataRead, false);
                                     Array.Clear(reportBuff, 0, reportBuff.Length);
                                     Marshal.Copy(DataBuffer, reportBuff, 0, MyDataRead);
-                                    byte P = reportBuff[1];
+                                    byte command = reportBuff[1];
                                     #region
 
-                                    switch (P)
+                                    switch (command)
                                     {
                                         case 0x01:
                                             {
@@ -1577,8 +1551,8 @@ namespace Common
                                                     case 0x01:
                                                         if (reportBuff[4] != 0)//有数据
                                                         {
-                                                            int temp = (int)reportBuff[4];//数据长度
-                                                            for (int i = 0; i < temp; i++)
+                                                            int length = reportBuff[4];//数据长度
+                                                            for (int i = 0; i < length; i++)
                                                             {
                                                                 //宏名录制状态表添加数据
                                                                 MacroNameList.myMouseMacroData.Add(reportBuff[i + 5]);
@@ -1600,13 +1574,12 @@ namespace Common
                                                             // are skipped by ByteTOWore.
                                                             byte[] newname = new byte[65];
                                                             Array.Copy(reportBuff, 5, newname, 0, 30);
-                                                            string ss = ByteTOWore(newname);
                                                             MacroNameStruct macroName = new MacroNameStruct();
                                                             macroName.Size = reportBuff[35] << 8;
                                                             macroName.Size = macroName.Size | reportBuff[36];
                                                             macroName.MacroID = reportBuff[3];
                                                             macroName.PowerType = reportBuff[4];
-                                                            macroName.Name = ss;
+                                                            macroName.Name = ByteTOWore(newname);
                                                             MacroNameList.myMouseMacroName.Add(macroName);
                                                         }
                                                         // A macro ID of zero ends the name list and asks for
@@ -1680,12 +1653,11 @@ namespace Common
                                                 {
                                                     // Byte 5 is the chunk length, and the data starts at
                                                     // byte 6.
-                                                    byte[] Tempbyte = new byte[reportBuff[5]];
-                                                    Array.Copy(reportBuff, 6, Tempbyte, 0, reportBuff[5]);
-                                                    for (int i = 0; i < Tempbyte.Length; i++)
+                                                    byte[] chunk = new byte[reportBuff[5]];
+                                                    Array.Copy(reportBuff, 6, chunk, 0, reportBuff[5]);
+                                                    for (int i = 0; i < chunk.Length; i++)
                                                     {
-                                                        byte T = Tempbyte[i];
-                                                        RelationDataList.Add(T);
+                                                        RelationDataList.Add(chunk[i]);
                                                     }
                                                     // The table is complete only when exactly 750 bytes
                                                     // have arrived and byte 3 equals byte 4. A count
@@ -1702,8 +1674,8 @@ namespace Common
                                             {
                                                 // Byte 2 is the USB state and byte 3 the RF state.
                                                 // Only the RF value goes with message 1013.
-                                                USBState = System.Convert.ToInt32(reportBuff[2]);
-                                                RFState = System.Convert.ToInt32(reportBuff[3]);
+                                                USBState = reportBuff[2];
+                                                RFState = reportBuff[3];
                                                 FileIO.PostMessage(frmMainHandle, 1125, 1013, reportBuff[3]);
                                             }
                                             break;
@@ -1876,8 +1848,8 @@ namespace Common
             // one.
             Guid hidGuid = Guid.Empty;
             Hid.HidD_GetHidGuid(ref hidGuid);
-            bool tem = (MyDeviceManagement.RegisterForDeviceNotifications(myDevicePathName, frmMainHandle, hidGuid, ref deviceNotificationHandle));
-            bool temTh = (MyDeviceManagement.RegisterForDeviceNotifications(myDevicePathOutputMouse, frmMainHandle, hidGuid, ref deviceNotificationHandle));
+            MyDeviceManagement.RegisterForDeviceNotifications(myDevicePathName, frmMainHandle, hidGuid, ref deviceNotificationHandle);
+            MyDeviceManagement.RegisterForDeviceNotifications(myDevicePathOutputMouse, frmMainHandle, hidGuid, ref deviceNotificationHandle);
         }
 
         /// <summary>
@@ -1888,7 +1860,7 @@ namespace Common
         /// </summary>
         public bool SendToDevice64(byte[] outputBuffer, bool isWrite, int tag)
         {
-            bool temSend = false;
+            bool sent = false;
             try
             {
                 int numberOfBytesWritten;
@@ -1899,7 +1871,7 @@ namespace Common
                             if (writeHandle != null)
                             {
                                 numberOfBytesWritten = 0;
-                                temSend = FileIO.WriteFile(writeHandle, outputBuffer, outputBuffer.Length, ref numberOfBytesWritten, IntPtr.Zero);
+                                sent = FileIO.WriteFile(writeHandle, outputBuffer, outputBuffer.Length, ref numberOfBytesWritten, IntPtr.Zero);
                             }
                         }
                         break;
@@ -1908,17 +1880,17 @@ namespace Common
                             if (writeHandleMouse != null)
                             {
                                 numberOfBytesWritten = 0;
-                                temSend = FileIO.WriteFile(writeHandleMouse, outputBuffer, outputBuffer.Length, ref numberOfBytesWritten, IntPtr.Zero);
+                                sent = FileIO.WriteFile(writeHandleMouse, outputBuffer, outputBuffer.Length, ref numberOfBytesWritten, IntPtr.Zero);
                             }
                         }
                         break;
                     default: break;
                 }
-                return temSend;
+                return sent;
             }
             catch (Exception)
             {
-                return temSend;
+                return sent;
             }
         }
         public static void WriteInLog(string content, int flag)
@@ -1930,8 +1902,8 @@ namespace Common
         /// </summary>
         public string ByteTOWore(byte[] namebyte)
         {
-            ArrayList myArray = new ArrayList();
-            string ss = "";
+            ArrayList hexPairs = new ArrayList();
+            string name = "";
             for (int i = 0; i < namebyte.Length / 2; i++)
             {
                 string s1 = namebyte[i * 2].ToString("x");
@@ -1947,14 +1919,14 @@ namespace Common
                 string s = s1 + s2;
                 if (s != "0000")
                 {
-                    myArray.Add(s);
+                    hexPairs.Add(s);
                 }
             }
-            for (int i = 0; i < myArray.Count; i++)
+            for (int i = 0; i < hexPairs.Count; i++)
             {
-                ss = ss + (char)int.Parse(myArray[i].ToString(), System.Globalization.NumberStyles.HexNumber);
+                name = name + (char)int.Parse(hexPairs[i].ToString(), System.Globalization.NumberStyles.HexNumber);
             }
-            return ss;
+            return name;
         }
 
 
@@ -1978,12 +1950,12 @@ namespace Common
         /// Reads the hex digits of the version as a decimal number: 0x0105 gives "105", which
         /// becomes 105. A version whose hex form has a letter a–f throws FormatException.
         /// </summary>
-        public int ChangeTheMouseVersion(int HidVison)
+        public int ChangeTheMouseVersion(int hidVersion)
         {
-            int versionNumner=0;
-            string HidVisonString = HidVison.ToString("x");
-            versionNumner = Convert.ToInt32(HidVisonString);
-            return versionNumner;
+            int versionNumber=0;
+            string hexVersion = hidVersion.ToString("x");
+            versionNumber = Convert.ToInt32(hexVersion);
+            return versionNumber;
         }
     }
 }
