@@ -139,8 +139,8 @@ namespace Common
                     // about 4 pixels of each side show.
                     using (Pen mpen = new System.Drawing.Pen(Color.Brown, 8))
                     {
-                        Rectangle iRectang = new Rectangle(new Point(0, 0), new Size(this.Width, this.Height));
-                        gs.DrawRectangle(mpen, iRectang);
+                        Rectangle border = new Rectangle(new Point(0, 0), new Size(this.Width, this.Height));
+                        gs.DrawRectangle(mpen, border);
                     }
                     break;
             }
@@ -313,24 +313,23 @@ namespace Common
 
         /// <summary>
         /// Clips sender to a closed curve through eight points, cut in from each corner by Width /
-        /// p_1 and Height / p_1. A 100 by 60 control with p_1 = 4 cuts 25 and 15. p_2 is the curve
-        /// tension. p_1 must not be zero, or the integer division throws.
+        /// divisor and Height / divisor. A 100 by 60 control with divisor = 4 cuts 25 and 15.
+        /// tension is the curve tension. divisor must not be zero, or the integer division throws.
         /// </summary>
-        private void Type(Control sender, int p_1, double p_2)
+        private void SetCurvedRegion(Control sender, int divisor, double tension)
         {
-            Drawing2D.GraphicsPath xx = new Drawing2D.GraphicsPath();
-            Drawing2D.GraphicsPath xy = xx;
+            Drawing2D.GraphicsPath path = new Drawing2D.GraphicsPath();
             Point[] points = new Point[8];
-            points[0] = new Point(0, sender.Height / p_1);
-            points[1] = new Point(sender.Width / p_1, 0);
-            points[2] = new Point(sender.Width - sender.Width / p_1, 0);
-            points[3] = new Point(sender.Width, sender.Height / p_1);
-            points[4] = new Point(sender.Width, sender.Height - sender.Height / p_1);
-            points[5] = new Point(sender.Width - sender.Width / p_1, sender.Height);
-            points[6] = new Point(sender.Width / p_1, sender.Height);
-            points[7] = new Point(0, sender.Height - sender.Height / p_1);
-            xy.AddClosedCurve(points, (float)p_2);
-            sender.Region = new Region(xx);
+            points[0] = new Point(0, sender.Height / divisor);
+            points[1] = new Point(sender.Width / divisor, 0);
+            points[2] = new Point(sender.Width - sender.Width / divisor, 0);
+            points[3] = new Point(sender.Width, sender.Height / divisor);
+            points[4] = new Point(sender.Width, sender.Height - sender.Height / divisor);
+            points[5] = new Point(sender.Width - sender.Width / divisor, sender.Height);
+            points[6] = new Point(sender.Width / divisor, sender.Height);
+            points[7] = new Point(0, sender.Height - sender.Height / divisor);
+            path.AddClosedCurve(points, (float)tension);
+            sender.Region = new Region(path);
         }
 
     }

@@ -199,7 +199,7 @@ namespace Common
             // 0, so the text is invisible.
             if (((ListBoxItem)(Items[Index])).EventType != 0)
             {
-                using (Brush brush = (TitleBrush = new SolidBrush(((ListBoxItem)(Items[Index])).Color)))
+                using (TitleBrush = new SolidBrush(((ListBoxItem)(Items[Index])).Color))
                 {
                     pe.Graphics.DrawString(Format(((ListBoxItem)(Items[Index])).Num), Font, TitleBrush, 0, rec.Y + 4);
                 }
@@ -223,24 +223,24 @@ namespace Common
         /// Pads by string length, not by value: "7" gives "0007" and "42" gives "0042", while
         /// "1234" and longer come back unchanged. An empty string gives "000", and null throws.
         /// </summary>
-        public string Format(string _Num)
+        public string Format(string num)
         {
             sb.Remove(0, sb.Length);
-            if (_Num.Length < 2)
+            if (num.Length < 2)
             {
-                return sb.Append("000").Append(_Num).ToString();
+                return sb.Append("000").Append(num).ToString();
             }
-            else if (_Num.Length >= 2 && _Num.Length < 3)
+            else if (num.Length >= 2 && num.Length < 3)
             {
-                return sb.Append("00").Append(_Num).ToString();
+                return sb.Append("00").Append(num).ToString();
             }
-            else if (_Num.Length >= 3 && _Num.Length < 4)
+            else if (num.Length >= 3 && num.Length < 4)
             {
-                return sb.Append("0").Append(_Num).ToString();
+                return sb.Append("0").Append(num).ToString();
             }
-            else if (_Num.Length >= 4)
+            else if (num.Length >= 4)
             {
-                return _Num.ToString();
+                return num;
             }
             else
                 return sb.Append("0").ToString();

@@ -154,7 +154,7 @@ namespace Common
             pe.Graphics.DrawString(((ListBoxItem)(Items[Index])).Title, Font, TitleBrush, 80, rec.Y + (ItemHeight - 24));
         }
 
-        private void DrawDisbledItems(PaintEventArgs pe, int Index)
+        private void DrawDisabledItems(PaintEventArgs pe, int Index)
         {
         }
 
@@ -183,7 +183,7 @@ namespace Common
                 }
             }
 
-            if (regex.IsMatch(txtEdit.Text.ToString()))
+            if (regex.IsMatch(txtEdit.Text))
             {
                 txtEdit.Visible = false;
             }
